@@ -130,8 +130,8 @@ namespace Intelligence
                 {
                     assumed = _RcvServerTime;
                     OnPQRcvServerTime_EventHandler _temp = (OnPQRcvServerTime_EventHandler)Delegate.Combine(assumed, value);
-                    // The server-time event uses the same compare-and-swap loop. Nothing in this
-                    // class invokes OnPQRcvServerTime; it only holds subscribers.
+                    // The server-time event uses the same compare-and-swap loop.
+                    // OnQuoteRcvServerTime invokes it with each time the server sends.
                     _RcvServerTime = System.Threading.Interlocked.CompareExchange(ref OnPQRcvServerTime, _temp, assumed);
                 } while (_RcvServerTime != assumed);
             }
@@ -157,8 +157,8 @@ namespace Intelligence
                 {
                     assumed = _Recover;
                     OnPQRecover_EvenHandler _temp = (OnPQRecover_EvenHandler)Delegate.Combine(assumed, value);
-                    // The recover event uses the same compare-and-swap loop. Its only reference in
-                    // the packet dispatcher is an empty null check under case 40002.
+                    // The recover event uses the same compare-and-swap loop. The packet dispatcher
+                    // raises it for each replay start packet (40002).
                     _Recover = System.Threading.Interlocked.CompareExchange(ref OnPQRecover, _temp, assumed);
                 } while (_Recover != assumed);
             }
@@ -218,6 +218,7 @@ namespace Intelligence
                 //設定事件事件
                 quotecom.OnRcvMessage += new OnQRcvMessage_EventHandler(OnQuoteRcvMessage);
                 quotecom.OnGetStatus += new OnQGetStatus_EventHandler(OnQuoteGetStatus);
+                quotecom.OnRcvServerTime += new OnQRcvServerTime_EventHandler(OnQuoteRcvServerTime);
                 quotecom.FQDebugLog = true;
                 quotecom.WriterLog("Init Test");
                 quotecom.WriterLog("DLLPATH = " + dllPath);
@@ -290,6 +291,16 @@ namespace Intelligence
             }
         }
         /// <summary>
+        /// Callback 取得 QuoteCom Server的時間
+        /// </summary>
+        private void OnQuoteRcvServerTime(object sender, DateTime serverTime)
+        {
+            if (OnPQRcvServerTime != null)
+            {
+                OnPQRcvServerTime(serverTime);
+            }
+        }
+        /// <summary>
         /// Callback 取得 QuoteCom From Server pQuote封包,並解讀及執行事件
         /// </summary>
         private void OnQuoteRcvMessage(object sender, PackageBase package)
@@ -310,9 +321,11 @@ namespace Intelligence
                     #endregion
 
                     case 20008:
-                    // 20008, 20009 and 20070 fall through to a single cast to PI20070. An
-                    // InvalidCastException from any cast here is caught below and only logged, and
-                    // then no event is raised for that packet.
+                        retMsg = ((PI20008)package).ToString();
+                        break;
+                    // 20009 and 20070 share a single cast to PI20070. An InvalidCastException from
+                    // any cast here is caught below and only logged, and then no event is raised
+                    // for that packet.
                     case 20009:
                     case 20070://on depth
                         retMsg = ((PI20070)package).ToString();
@@ -404,6 +417,8 @@ namespace Intelligence
                         //檔案開始誌時間
                         if (OnPQRecover != null)
                         {
+                            PI40002 p40002 = (PI40002)package;
+                            OnPQRecover(p40002.Topic, p40002.Status, p40002.RecoverCount);
                         }
                         break;
                     case 40003:
@@ -587,9 +602,7 @@ namespace Intelligence
             // The id and password are passed straight to the client together with a blank
             // character as the third argument. This method does not check whether they are empty.
             quotecom.Login(id, pwd, ' ');
-            // This logs the ID field, which holds the placeholder value, not the id argument
-            // passed in.
-            quotecom.WriterLog("Login Test " + ID);
+            quotecom.WriterLog("Login Test " + id);
             // Resetting the counter after a login request lets the caller make another three
             // Connect attempts later.
             recontime = 0;

@@ -18,6 +18,8 @@ namespace QuoteComPlusTests
             return unchecked((short)port);
         }
 
+        static readonly string LogPath = Path.Combine(Path.GetDirectoryName(typeof(QuoteComPlus).Assembly.Location), "QuoteCom.log");
+
         [Fact]
         public void ConnectAndLogin()
         {
@@ -29,8 +31,13 @@ namespace QuoteComPlusTests
                 Assert.Equal(1, c.Count("CONNECT_READY 127.0.0.1:" + Server.Port));
                 c.Quote.Login("alice", "");
                 Assert.True(c.Saw("LOGIN_FAIL id and password must not be empty"));
+                DateTime serverTime = default(DateTime);
+                c.Quote.OnRcvServerTime += time => serverTime = time;
                 c.Quote.Login("alice", "secret");
                 Assert.True(c.Saw("LOGIN_SUCCESS alice"));
+                Assert.True(Client.Until(() => serverTime != default(DateTime)));
+                Assert.InRange(serverTime, DateTime.Now.AddMinutes(-1), DateTime.Now);
+                Assert.Contains("Login Test alice", File.ReadAllText(LogPath));
             }
             using (Client c = new Client())
             {
@@ -86,7 +93,7 @@ namespace QuoteComPlusTests
             using (Client c = Client.LoggedIn())
             {
                 Assert.Equal(0, c.Quote.RetriveQuoteList());
-                Assert.True(Client.Until(() => c.Quote.GetProdcutBase("TW.TAIFEX.TXF1") != ""));
+                Assert.True(c.Saw("20008 TW.TAIFEX.TXF1|TXF|2|3|1"));
                 Assert.Equal("TW.TAIFEX.TXF1|TXF|2|3|1", c.Quote.GetProdcutBase("TW.TAIFEX.TXF1"));
                 Assert.Equal(2, c.Quote.GetPriceDecimal("TW.TAIFEX.TXF1"));
                 Assert.Equal(3, c.Quote.GetStrikePriceDecimal("TW.TAIFEX.TXF1"));
@@ -148,6 +155,7 @@ namespace QuoteComPlusTests
             {
                 Assert.Equal(-7, c.Quote.RetriveRecover("TW.TAIFEX.TXF1", "900", "0930"));
                 Assert.Equal(0, c.Quote.RetriveRecover("TW.TAIFEX.TXF1", "0850", "0930"));
+                Assert.True(c.Saw("Recover TW.TAIFEX.TXF1 0 2"));
                 Assert.True(c.Saw("40015 TW.TAIFEX.TXF1|0900|r2"));
                 Assert.True(c.Saw("40015 TW.TAIFEX.TXF1|0930|r3"));
                 Assert.Equal(0, c.Count("40015 TW.TAIFEX.TXF1|0845|r1"));
@@ -208,8 +216,7 @@ namespace QuoteComPlusTests
                 Assert.Equal("[其它]錯誤代碼: 9", c.Quote.GetSubQuoteMsg(9));
                 string marker = Guid.NewGuid().ToString();
                 c.Quote.WriteLog(marker);
-                string log = Path.Combine(Path.GetDirectoryName(typeof(QuoteComPlus).Assembly.Location), "QuoteCom.log");
-                Assert.Contains(marker, File.ReadAllText(log));
+                Assert.Contains(marker, File.ReadAllText(LogPath));
                 QuoteCom client = c.Quote.quotecom;
                 c.Quote.Dispose();
                 Assert.Null(c.Quote.quotecom);

@@ -15,6 +15,7 @@ namespace Intelligence
 
     public delegate void OnQRcvMessage_EventHandler(object sender, PackageBase package);
     public delegate void OnQGetStatus_EventHandler(object sender, COM_STATUS status, byte[] msg);
+    public delegate void OnQRcvServerTime_EventHandler(object sender, DateTime serverTime);
 
     /// <summary>One packet line, <c>DT|key|field|field...</c>.</summary>
     public class PackageBase
@@ -98,6 +99,14 @@ namespace Intelligence
         {
             return ToString() + Environment.NewLine;
         }
+    }
+
+    /// <summary>The start of a replay: its symbol, status and the number of packets that follow.</summary>
+    public class PI40002 : PackageBase
+    {
+        public string Topic { get { return Key; } }
+        public int Status { get { return int.Parse(Field(0)); } }
+        public uint RecoverCount { get { return uint.Parse(Field(1)); } }
     }
 
     /// <summary>The parts of a foreign full comid.</summary>

@@ -25,6 +25,7 @@ namespace Intelligence
 
         public event OnQRcvMessage_EventHandler OnRcvMessage;
         public event OnQGetStatus_EventHandler OnGetStatus;
+        public event OnQRcvServerTime_EventHandler OnRcvServerTime;
 
         public string Host { get; private set; }
         public ushort Port { get; private set; }
@@ -128,7 +129,11 @@ namespace Intelligence
                 return;
             }
             if (parts[0] == "TIME")
+            {
+                if (OnRcvServerTime != null)
+                    OnRcvServerTime(this, DateTime.ParseExact(parts[1], "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
                 return;
+            }
             PackageBase package = PackageBase.Parse(line);
             lock (cache)
             {
