@@ -36,7 +36,7 @@ namespace Intelligence
             package.DT = dt;
             package.Key = parts.Length > 1 ? parts[1] : "";
             package.Fields = parts.Skip(2).ToArray();
-            package.text = line.Substring(parts[0].Length).TrimStart('|');
+            package.text = parts.Length > 1 ? line.Substring(parts[0].Length + 1) : "";
             return package;
         }
 

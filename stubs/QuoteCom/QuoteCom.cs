@@ -63,8 +63,8 @@ namespace Intelligence
                 RaiseStatus(COM_STATUS.CONNECT_FAIL, ex.Message);
                 return;
             }
-            tcp = client;
             writer = new StreamWriter(client.GetStream(), Utf8) { AutoFlush = true, NewLine = "\n" };
+            tcp = client;
             StreamReader reader = new StreamReader(client.GetStream(), Utf8);
             new Thread(() => Read(client, reader)) { IsBackground = true }.Start();
             RaiseStatus(COM_STATUS.CONNECT_READY, host + ":" + port);
