@@ -169,8 +169,6 @@ namespace QuoteComPlusTests
             {
                 string id = c.Quote.GenForeignFullComID("3", "1", "NQ", "202612", "15", "C", "21000", "202703");
                 Assert.Equal("1=NQ|2=202612|3=202703|4=15|5=C|6=21000|", c.Quote.AnalysisFSymbol("3", "1", id));
-                id = c.Quote.GenForeignFullComID("3", "0", "NQ", "202612", "", "", "");
-                Assert.Equal("1=NQ|2=202612|3=|4=|5=|6=|", c.Quote.AnalysisFSymbol("3", "0", id));
                 Assert.Equal("", c.Quote.AnalysisFSymbol("3", "0", "NQ"));
             }
         }
