@@ -942,8 +942,9 @@ namespace Intelligence
         public string GetWarrantInfo(string warrantid)
         {
             PI30002 _pi30002 = quotecom.GetWarrantInfo(warrantid);
-            // There is no null guard here, unlike GetWarrantPrice. An unknown warrantid raises an
-            // exception to the caller.
+            // An unknown or not yet downloaded warrantid gives an empty string.
+            if (_pi30002 == null)
+                return "";
             return _pi30002.ToString();
         }
         #endregion
@@ -1183,8 +1184,9 @@ namespace Intelligence
             FOREIGN_SESSION session = this.GetSessionFlag(sfs);
 
             PI40003 _data = quotecom.GetProdcutBase(exchange, flag, session, fullcomid);
-            // This dereferences the result with no null check. An unknown fullcomid makes ToString
-            // throw out to the COM caller instead of returning an empty string.
+            // An unknown fullcomid gives an empty string.
+            if (_data == null)
+                return "";
             return _data.ToString();
         }
         /// <summary>
@@ -1269,7 +1271,9 @@ namespace Intelligence
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
             PT01805 _data = quotecom.GetProductBase(exchange, flag, Symbol);
-            // Like the foreign lookup, this returns the client's PT01805 without a null check.
+            // Like the foreign lookup, an unknown Symbol gives an empty string.
+            if (_data == null)
+                return "";
             return _data.ToString();
         }
         public string GetComYM(string exchangeID, string sflag, string symbol)

@@ -141,6 +141,7 @@ namespace QuoteComPlusTests
                 Assert.Equal("03001P|TSE|2330|TSMC put", c.Quote.GetWarrantList("0"));
                 Assert.Equal("70001U|OTC|6488|GW call", c.Quote.GetWarrantList("1"));
                 Assert.Equal("70001U|OTC|6488|GW call", c.Quote.GetWarrantInfo("70001U"));
+                Assert.Equal("", c.Quote.GetWarrantInfo("99999X"));
                 Assert.Equal("03001P|TSE|2330|TSMC put04001C|STOCK|2330|TSMC stock warrant", c.Quote.GetWarrantTargetStock("2330"));
                 c.Quote.RetriveWarrantPrice();
                 Assert.True(Client.Until(() => c.Quote.GetWarrantPrice("03001P") == "03001P|1.25"));
@@ -185,6 +186,7 @@ namespace QuoteComPlusTests
                     c.Quote.GetProductList("3", "0", "0", "NQ"));
                 Assert.Equal("202612;202703", c.Quote.GetComYM("3", "0", "NQ"));
                 Assert.Equal("ES,202612,,,,|CME|FUTURE|EC|ES|202612|S&P Dec", c.Quote.GetProdcutBase("3", "0", "0", "ES,202612,,,,"));
+                Assert.Equal("", c.Quote.GetProdcutBase("3", "0", "0", "ZZ,202612,,,,"));
 
                 Assert.Equal(0, c.Quote.SubQuote("3", "0", "ES,202612,,,,"));
                 Assert.True(c.Saw("40020 ES,202612,,,,|ES last 6000"));
@@ -202,6 +204,7 @@ namespace QuoteComPlusTests
                 c.Quote.LoadProductForeighSvXML();
                 Assert.True(Client.Until(() => c.Quote.GetProductBaseList() == "SGX.CN|SGX.TW"));
                 Assert.Equal("SGX.TW|MSCI TW", c.Quote.GetProductBase("1", "0", "SGX.TW"));
+                Assert.Equal("", c.Quote.GetProductBase("1", "0", "SGX.ZZ"));
             }
         }
 
