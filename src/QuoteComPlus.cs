@@ -225,6 +225,9 @@ namespace Intelligence
             }
             catch (Exception ex)
             {
+                // Without a client there is no log to write to, so the original error is thrown.
+                if (quotecom == null)
+                    throw;
                 quotecom.WriterLog("QuoteTest:QuoteCom元件初始失敗!" + ex.ToString());
             }
         }
@@ -249,7 +252,7 @@ namespace Intelligence
                         if (OnPQGetStatus != null)
                         {
                             // Every branch decodes the full msg buffer as UTF-8. A null msg
-                            // throws, the catch below swallows it, and no status event is raised.
+                            // throws, the catch below logs it, and no status event is raised.
                             OnPQGetStatus((int)COM_STATUS.CONNECT_READY, utf8_encoder.GetString(msg, 0, msg.Length));
                         }
                         quotecom.WriterLog("Connect Ready  Test");
@@ -284,10 +287,9 @@ namespace Intelligence
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
-
+                fquotecom.WriterLog("QuoteCom OnGetStatus Exception:" + status + ":" + ex.Message);
             }
         }
         /// <summary>
