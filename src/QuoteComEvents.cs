@@ -20,7 +20,7 @@ namespace Intelligence
         void OnGetStatus(int status, string ReturnData);
 
         [DispId(1)]
-        void OnRcvMessage(int FinctionID, string ReturnData);
+        void OnRcvMessage(int FunctionID, string ReturnData);
 
         [DispId(2)]
         void OnRcvServerTime(DateTime serverTime, int ConnQuality);
