@@ -212,7 +212,7 @@ namespace Intelligence
                 // The client is created once, with an empty host, port 8000 and the folder of this
                 // assembly, where it looks for its files. Connect supplies the real host and port
                 // later.
-                quotecom = new QuoteCom("", (ushort)8000, "API", "YOUR_SERVICE_KEY", dllPath);
+                quotecom = new QuoteCom("", 8000, "API", "YOUR_SERVICE_KEY", dllPath);
                 #endregion
 
                 //設定事件事件
@@ -426,37 +426,35 @@ namespace Intelligence
                     case 40003:
                         //收到重播檔的封包後要組到的事件
                         break;
-                    // The cast to ushort here and in the foreign-market cases below is only for
-                    // the case constant. Matching is unchanged from the plain integer cases.
-                    case (ushort)40015:
+                    case 40015:
                         //重播檔案串流(重播回應)
                         retMsg = ((PI40015)package).ToString();
                         break;
                     #endregion
                     #region "外盤"
-                    case (ushort)40020:
+                    case 40020:
                         retMsg = ((PI40020)package).ToString();
                         break;
-                    case (ushort)40021:
+                    case 40021:
                         retMsg = ((PI40021)package).ToString();
                         break;
-                    case (ushort)40022:
+                    case 40022:
                         retMsg = ((PI40022)package).ToString();
                         break;
-                    case (ushort)40060:
+                    case 40060:
                         retMsg = ((PI40060)package).ToString();
                         break;
-                    case (ushort)40080:
+                    case 40080:
                         retMsg = ((PI40080)package).ToString();
                         break;
                     // 40023, 40024 and 40025 are accepted but produce empty text.
-                    case (ushort)40023:
+                    case 40023:
                         break;
-                    case (ushort)40024:
+                    case 40024:
                         break;
-                    case (ushort)40025:
+                    case 40025:
                         break;
-                    case (ushort)40026:
+                    case 40026:
                         retMsg = ((PI40026)package).ToString();
                         break;
                     #endregion
