@@ -613,13 +613,11 @@ namespace Intelligence
         /// </summary>
         public short SubQuote(string QuoteId)
         {
-            short size = quotecom.SubQuotes(QuoteId);
-            return size;
+            return quotecom.SubQuotes(QuoteId);
         }
         public short SubQuotes(string QuoteList)
         {
-            short size = quotecom.SubQuotes(QuoteList);
-            return size;
+            return quotecom.SubQuotes(QuoteList);
         }
         public void UnsubQuote(string QuoteId)
         {
@@ -660,8 +658,7 @@ namespace Intelligence
         #region "GetXSP商品套餐代號資料(20008)"
         public string GetProdcutBase(string symbol)
         {
-            PI20008 p20008 = null;
-            p20008 = quotecom.GetProdcutBase(symbol);
+            PI20008 p20008 = quotecom.GetProdcutBase(symbol);
             if (p20008 != null)
             {
                 return p20008.ToString();
@@ -676,8 +673,7 @@ namespace Intelligence
         #endregion
         public string GetProductBasePM(string symbol)
         {
-            PI20008 p20008 = null;
-            p20008 = quotecom.GetProdcutBasePM(symbol);
+            PI20008 p20008 = quotecom.GetProdcutBasePM(symbol);
             if (p20008 != null)
             {
                 return p20008.ToString();
@@ -694,9 +690,7 @@ namespace Intelligence
         /// <param name="symbol"></param>
         public int GetStrikePriceDecimal(string symbol)
         {
-            int decimalLen = 0;
-            decimalLen = quotecom.GetStrikePriceDecimal(symbol);
-            return decimalLen;
+            return quotecom.GetStrikePriceDecimal(symbol);
         }
         #endregion
         #region "GetXSP的價格小數位數(20008)By  Symbol"
@@ -706,9 +700,7 @@ namespace Intelligence
         /// <param name="symbol"></param>
         public int GetPriceDecimal(string symbol)
         {
-            int decimalLen = 0;
-            decimalLen = quotecom.GetPriceDecimal(symbol);
-            return decimalLen;
+            return quotecom.GetPriceDecimal(symbol);
         }
         #endregion
         #region "查XSP取得台指期準備時間(AskTaifexSession ) By Symbol"
@@ -719,10 +711,7 @@ namespace Intelligence
         /// <param name="symbol"></param>
         public int AskTaifexSession(string symbol)
         {
-            int status = 0;
-            status = quotecom.AskTaifexSession(symbol);
-
-            return status;
+            return quotecom.AskTaifexSession(symbol);
         }
         #endregion
         #region "讀取PM模式所使用的編表(Retrieve PM Mode Quote List) By PM商品群取得報價序列表"
@@ -740,17 +729,14 @@ namespace Intelligence
         /// <returns></returns>
         public string GetProductBaseListPM(string comid)
         {
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetProductBaseListPM(comid);
+            List<string> list = quotecom.GetProductBaseListPM(comid);
 
             if (list != null)
             {
                 // List wrappers return null when the client list is null, and otherwise return the
                 // items joined. PM and comid lists use "|", while the TSE and OTC stock lists
                 // below use ";".
-                retlist = string.Join("|", list.ToArray());
-                return retlist;
+                return string.Join("|", list.ToArray());
             }
             else
             {
@@ -761,15 +747,13 @@ namespace Intelligence
         #region "訂閱所有正在成交的商品串流(SubQuotesMatch)By Intell"
         public short SubQuotesMatch(string QuoteIdList)
         {
-            short size = quotecom.SubQuotesMatch(QuoteIdList);
-            return size;
+            return quotecom.SubQuotesMatch(QuoteIdList);
         }
         #endregion
         #region "訂閱所有正在成交的商品串流(SubQuotesDepth)By Intell "
         public short SubQuotesDepth(string QuoteIdList)
         {
-            short size = quotecom.SubQuotesDepth(QuoteIdList);
-            return size;
+            return quotecom.SubQuotesDepth(QuoteIdList);
         }
         #endregion
         #region "訂閱股票市場所有商品Not Xsp (SubQuotesStock) By Intell"
@@ -804,18 +788,14 @@ namespace Intelligence
 
         public short RetriveProductTSE()
         {
-            short retsize = quotecom.RetriveProductTSE();
-
-            return retsize;
+            return quotecom.RetriveProductTSE();
         }
 
         #endregion
         #region "查詢上櫃產品資料封包編碼30001"
         public short RetriveProductOTC()
         {
-            short retsize = quotecom.RetriveProductOTC();
-
-            return retsize;
+            return quotecom.RetriveProductOTC();
         }
 
         #endregion
@@ -823,16 +803,13 @@ namespace Intelligence
         #region "取得台股上市商品清單(Not Xsp)"
         public string GetProductListTSC()
         {
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetProductListTSC();
+            List<string> list = quotecom.GetProductListTSC();
 
             if (list != null)
             {
                 // The list is joined with ";". An empty list gives an empty string, which is
                 // different from the null returned when there is no list.
-                retlist = string.Join(";", list.ToArray());
-                return retlist;
+                return string.Join(";", list.ToArray());
             }
             else
             {
@@ -845,14 +822,11 @@ namespace Intelligence
         #region "取得台股上櫃商品清單(Not Xsp)"
         public string GetProductListOTC()
         {
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetProductListOTC();
+            List<string> list = quotecom.GetProductListOTC();
 
             if (list != null)
             {
-                retlist = string.Join(";", list.ToArray());
-                return retlist;
+                return string.Join(";", list.ToArray());
             }
             else
             {
@@ -1150,14 +1124,11 @@ namespace Intelligence
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
             FOREIGN_SESSION session = this.GetSessionFlag(sfs);
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetComidList(exchange, flag, session);
+            List<string> list = quotecom.GetComidList(exchange, flag, session);
 
             if (list != null)
             {
-                retlist = string.Join("|", list.ToArray());
-                return retlist;
+                return string.Join("|", list.ToArray());
             }
             else
             {
@@ -1252,14 +1223,11 @@ namespace Intelligence
         }
         public string GetProductBaseList()
         {
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetProductBaseList();
+            List<string> list = quotecom.GetProductBaseList();
 
             if (list != null)
             {
-                retlist = string.Join("|", list.ToArray());
-                return retlist;
+                return string.Join("|", list.ToArray());
             }
             else
             {
@@ -1280,15 +1248,12 @@ namespace Intelligence
         {
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
-            List<string> list = new List<string>();
-            string retlist = "";
-            list = quotecom.GetComYM(exchange, flag, symbol);
+            List<string> list = quotecom.GetComYM(exchange, flag, symbol);
             // When the client has no months, the caller gets the same not-found message. Otherwise
             // the months are joined with ";".
             if (list == null)
                 return "查無資料,可能未連線/未下載/無此商品!!";
-            retlist = string.Join(";", list.ToArray());
-            return retlist;
+            return string.Join(";", list.ToArray());
         }
         #endregion
 
@@ -1333,10 +1298,9 @@ namespace Intelligence
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
             FOREIGN_SESSION session = this.GetSessionFlag(sfs);
-            string fullcomid = "";
             // The id is generated from its parts, and the lookup then goes through the fullcomid
             // overload, which parses exchangeID, sflag and sfs again.
-            fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
+            string fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
 
             return GetProdcutBase(exchangeID, sflag, sfs, fullcomid);
         }
@@ -1354,10 +1318,9 @@ namespace Intelligence
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
 
-            string fullcomid = "";
             // The full comid is built from its parts first and then subscribed. The exchange and
             // flag must match those used to build it.
-            fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
+            string fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
             return quotecom.SubQuote(exchange, flag, fullcomid);
         }
 
@@ -1385,8 +1348,7 @@ namespace Intelligence
         {
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
-            string fullcomid = "";
-            fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
+            string fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
             return quotecom.UnSubQuote(exchange, flag, fullcomid);
         }
         private void SendRecoverRequest(string qvalue)
