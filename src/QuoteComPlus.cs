@@ -241,7 +241,6 @@ namespace Intelligence
             // sender is cast to QuoteCom, but logging in the branches below goes through the
             // quotecom field instead.
             QuoteCom fquotecom = (QuoteCom)sender;
-            string sErrMsg = null;
             try
             {
                 // Only five COM_STATUS values are forwarded to OnGetStatus as an int plus text.
@@ -1043,10 +1042,8 @@ namespace Intelligence
         }
         public short UnSubQuote(string exchangeID, string sflag, string comid, string comym, string day, string cp, string strikeprice)
         {
-            MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
-            MARKET_FLAG flag = this.GetMarketFlag(sflag);
             // This forwards to the eight-argument overload with an empty comym2, which builds the
-            // full comid itself. The exchange and flag computed just above are not used.
+            // full comid itself.
             return UnSubQuote(exchangeID, sflag, comid, comym, day, cp, strikeprice, "");
         }
 
@@ -1184,13 +1181,12 @@ namespace Intelligence
         /// <returns></returns>
         public string AnalysisFSymbol(string exchangeID, string sflag, string fullcomid)
         {
-            short ret = 0;
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
             BasicSymbol _bsm;
-            // The return code is captured but never reported. The output depends only on whether
-            // _bsm came back non-null.
-            ret = quotecom.AnalysisFSymbol(exchange, flag, fullcomid, out _bsm);
+            // The return code is not reported. The output depends only on whether _bsm came back
+            // non-null.
+            quotecom.AnalysisFSymbol(exchange, flag, fullcomid, out _bsm);
             StringBuilder sb = new StringBuilder();
             if (_bsm != null)
             {
@@ -1297,7 +1293,6 @@ namespace Intelligence
         {
             MARKET_EXCHANGE exchange = this.GetExchangeEnum(exchangeID);
             MARKET_FLAG flag = this.GetMarketFlag(sflag);
-            FOREIGN_SESSION session = this.GetSessionFlag(sfs);
             // The id is generated from its parts, and the lookup then goes through the fullcomid
             // overload, which parses exchangeID, sflag and sfs again.
             string fullcomid = quotecom.GenForeignFullComID(exchange, flag, comid, comym, day, cp, strikeprice, comym2);
